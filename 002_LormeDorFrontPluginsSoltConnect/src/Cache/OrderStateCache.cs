@@ -7,7 +7,6 @@ using System.Reactive.Disposables;
 using Newtonsoft.Json;
 using Resto.Front.Api.V5;
 using Resto.Front.Api.V5.Data.Orders;
-using Resto.Front.Api.V5.Data.Payments;
 using Resto.Front.Api.V5.Extensions;
 using Resto.Front.Api.V5.UI;
 
