@@ -26,7 +26,7 @@ namespace LormeDor.Devices.SQ100.Tests
                 throw new InvalidOperationException("socat made no pty pair");
             }
 
-            _farEnd = new SerialPort(Path.GetFullPath(farEnd), 9600) { ReadTimeout = 2000 };
+            _farEnd = new SerialPort(Path.GetFullPath(farEnd), 9600) { ReadTimeout = 1000 };
             _farEnd.Open();
         }
 
