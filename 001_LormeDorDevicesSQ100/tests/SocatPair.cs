@@ -18,15 +18,15 @@ namespace LormeDor.Devices.SQ100.Tests
         public SocatPair(string nearEnd, string farEnd)
         {
             NearEnd = Path.GetFullPath(nearEnd);
-            _socat = Process.Start("socat",
-                $"pty,raw,echo=0,link={NearEnd} pty,raw,echo=0,link={Path.GetFullPath(farEnd)}");
-            if (!SpinWait.SpinUntil(() => File.Exists(NearEnd) && File.Exists(farEnd), 5000))
+            var farPath = Path.GetFullPath(farEnd);
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={NearEnd} pty,raw,echo=0,link={farPath}");
+            if (!SpinWait.SpinUntil(() => File.Exists(NearEnd) && File.Exists(farPath), 5000))
             {
                 Dispose();
                 throw new InvalidOperationException("socat made no pty pair");
             }
 
-            _farEnd = new SerialPort(Path.GetFullPath(farEnd), 9600) { ReadTimeout = 1000 };
+            _farEnd = new SerialPort(farPath, 9600) { ReadTimeout = 1000 };
             _farEnd.Open();
         }
 
