@@ -169,9 +169,10 @@ namespace LormeDor.Front.Plugins.SoltConnect
                 Thread.Sleep(700);
                 _controller.SendData(TXID, "0000", GPID);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // ignored
+                PluginContext.Operations.AddErrorMessage("Не удалось послать сообщение на устройство SQ100", "Solt Control Plugin");
+                PluginContext.Log.Error("Something went wrong", e);
             }
         }
 

@@ -33,8 +33,15 @@ namespace LormeDor.Front.Plugins.SoltConnect.Cache
             {
                 PluginContext.Log.Info($"Загрузка кэша карт из файла {_cacheFilePath}...");
 
-                var orders = JsonConvert.DeserializeObject<Dictionary<Guid, OrderStatus>>(File.ReadAllText(_cacheFilePath));
-                _dictionary = new ConcurrentDictionary<Guid, OrderStatus>(orders.ToDictionary(t => t.Key, t => t.Value));
+                try
+                {
+                    var orders = JsonConvert.DeserializeObject<Dictionary<Guid, OrderStatus>>(File.ReadAllText(_cacheFilePath));
+                    _dictionary = new ConcurrentDictionary<Guid, OrderStatus>(orders.ToDictionary(t => t.Key, t => t.Value));
+                }
+                catch (Exception e)
+                {
+                    PluginContext.Log.Error($"Не удалось загрузить кэш из файла {_cacheFilePath}", e);
+                }
 
                 foreach (var key in _dictionary)
                 {
