@@ -32,7 +32,7 @@ namespace LormeDor.Front.Plugins.SoltConnect
             {
                 PluginContext.Operations.AddErrorMessage("Не удалось подключиться к контроллеру SQ100", "Solt Control Plugin");
                 PluginContext.Log.Error(
-                    $"Got error while initiating SQ100 Controller", e);
+                    "Got error while initiating SQ100 Controller", e);
             }
 
             _subscriptions.Add(PluginContext.Integration.AddButton(new Button(

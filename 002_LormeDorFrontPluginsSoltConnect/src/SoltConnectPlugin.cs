@@ -14,8 +14,7 @@ namespace LormeDor.Front.Plugins.SoltConnect
 
         public SoltConnectPlugin()
         {
-            var os = new OrderChangedSubscriber();
-            _subscriptions.Add(os);
+            _subscriptions.Add(new OrderChangedSubscriber());
         }
 
         public void Dispose()

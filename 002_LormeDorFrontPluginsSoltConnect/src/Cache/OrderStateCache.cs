@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reactive.Disposables;
 using Newtonsoft.Json;
 using Resto.Front.Api.V5;
@@ -36,16 +35,16 @@ namespace LormeDor.Front.Plugins.SoltConnect.Cache
                 try
                 {
                     var orders = JsonConvert.DeserializeObject<Dictionary<Guid, OrderStatus>>(File.ReadAllText(_cacheFilePath));
-                    _dictionary = new ConcurrentDictionary<Guid, OrderStatus>(orders.ToDictionary(t => t.Key, t => t.Value));
+                    _dictionary = new ConcurrentDictionary<Guid, OrderStatus>(orders);
                 }
                 catch (Exception e)
                 {
                     PluginContext.Log.Error($"Не удалось загрузить кэш из файла {_cacheFilePath}", e);
                 }
 
-                foreach (var key in _dictionary)
+                foreach (var entry in _dictionary)
                 {
-                    PluginContext.Log.Info($"{key.Key} - {key.Value} ");
+                    PluginContext.Log.Info($"{entry.Key} - {entry.Value} ");
                 }
             }
 
